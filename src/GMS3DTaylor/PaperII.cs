@@ -1995,7 +1995,7 @@ namespace GMS3DTaylor
                     double dPlus = dDzdx * dDZdx2 + dDzdy * dDZdy2 + dAlpha * (dD2Dx2 + dD2Dy2);
                     daaGamma[r+1, c+1] = dConstC1 * (dSumSquares + 0.08333 * dCellSizeSquared * (dD2DxDy + 3.0 * (dDZdx2 + dDZdy2) + 2.0 * dD2Dx2 * dD2Dy2));
                     daaGamma[r+1, c+1] += 0.25 * dConstC2 * ((3.0 * dSumSquares * dSumSquares) + dCellSizeSquared * (dSumSquares * dProdDerivs + 4.0 * dPlus));
-                    daaGamma[r+1, c+1] *= (Math.PI * dDx * daaDensity[r, c]);
+                    daaGamma[r+1, c+1] *= (Math.PI * dDx * daaDensity[r + 1, c + 1]);
                 }
             }
             return daaGamma;
@@ -2351,12 +2351,40 @@ namespace GMS3DTaylor
         #endregion
 
         #region Main
+        /// <summary>
+        /// PaperII topography density output: the gravity of the topography, saved on the
+        /// topography's grid. Returns 0 on success, 1 otherwise.
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                PrintUsage();
+                return 1;
+            }
+            PaperII oPaperII = new PaperII();
+            GridExpandAndFill oEF = oPaperII.SurfaceExpFill;
+            CPG oPGTopo = GridIO.PagerFromGridfile(args[0]);
+            CPG oPGDensity = GridIO.PagerFromGridfile(args[1]);
+            CPG oPGGravity;
+            double dDx, dDy;
+            GridIO.CellSizeFromGridfile(args[0], out dDx, out dDy);
+            if (!oPaperII.bCalculateSingleLayerGravity(ref oPGTopo, ref oPGDensity, out oPGGravity, dDx, oEF.dPercentExpansion,
+                    oEF.iRollOffMethod, oEF.dRollBase, oEF.iRollDist, oEF.iMxf, oEF.iMxp, oEF.dAmpLmt, oEF.dEdgeLmt,
+                    oEF.iEdgeWidth, oEF.iNPass, oEF.strRefFil))
+            {
+                return 1;
+            }
+            GridIO.PagerToGridfile(oPGGravity, args[0], args[2]);
+            return 0;
+        }
+
         public static void PrintUsage()
         {
             Console.WriteLine("PaperII command line usage:");
             Console.WriteLine();
             Console.WriteLine();
-            Console.WriteLine("\tPaperII");
+            Console.WriteLine("\tPaperII <topography grid> <density grid> <output grid>");
             Console.WriteLine();
         }
 

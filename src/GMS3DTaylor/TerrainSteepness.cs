@@ -24,7 +24,7 @@ namespace GMS3DTaylor
 		}
 
 		//
-		private TerrainSteepness(ref double[,] TopoIn, int iAIn, double dAIn)
+		public TerrainSteepness(ref double[,] TopoIn, int iAIn, double dAIn)
 		{
 			// Keeps a reference to the caller's array without copying it, so later edits by the
 			// caller show up in the next computation.

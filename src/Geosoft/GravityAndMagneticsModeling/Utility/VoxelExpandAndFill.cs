@@ -206,7 +206,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
       ry = (expNY - nY) / 2 * this.DY;
       rz = 0;
 
-      dx = dx1 - rx * x0 - ry * y0 - rz * x2;
+      dx = dx1 - rx * x0 - ry * x1 - rz * x2;
       dy = dy1 - rx * y0 - ry * y1 - rz * y2;
       dz = dz1 - rx * z0 - ry * z1 - rz * z2;
 
