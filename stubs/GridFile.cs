@@ -100,7 +100,7 @@ namespace GeoEngine.Core.GXNet
 
         public static CIMG CreateNewFile(int type, int kx, int nx, int ny, string file)
         {
-            return new CIMG { file = file, toWrite = true, type = type, kx = kx, pg = CPG.Create(ny, nx, type) };
+            return new CIMG { file = file, toWrite = true, type = type, kx = kx, pg = CPG.Create(ny, nx, 5) };
         }
 
         /// <summary>

@@ -8,7 +8,10 @@ namespace GMS3DTaylor.Tests
 {
     public class VoxelTests
     {
-        private readonly string folder = TestData.NewFolder();
+        public VoxelTests()
+        {
+            TestData.NewFolder();
+        }
 
         /// <summary>
         /// A 4 x 3 x 2 voxel of 100 x 50 x 20 cells, its values 100 * slice + 10 * row + column.
