@@ -45,7 +45,7 @@ namespace GeoEngine.Core.GXNet
                     writer.WriteLine(entry.Key + " " + string.Join(" ", entry.Value.Select(Format)));
                 writer.WriteLine("data");
                 for (int row = 0; row < pg.data.Length / pg.iNCols(); row++)
-                    writer.WriteLine(string.Join(" ", pg.data.Skip(row * pg.iNCols()).Take(pg.iNCols()).Select(Format)));
+                    writer.WriteLine(string.Join(" ", new ArraySegment<double>(pg.data, row * pg.iNCols(), pg.iNCols()).Select(Format)));
             }
         }
 

@@ -6,6 +6,7 @@
 // base value. Its arguments mxf, mxp, ampLmt, edgeLmt, edgeWidth, nPass and refFile are not used.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Numerics;
 using GeoEngine.Core.GXNet;
 using MathNet.Numerics.IntegralTransforms;
@@ -43,7 +44,6 @@ namespace Geosoft.Desktop.GXNet
                                 double ampLmt, double edgeLmt, int edgeWidth, int nPass, string refFile)
         {
             int rows = pg.iNRows(), cols = pg.iNCols();
-            int[,] pass = new int[rows, cols];
             double baseValue = rollBase;
             if (baseValue == CPG.DUMMY)
                 using (CST stats = CST.Create())
@@ -52,38 +52,39 @@ namespace Geosoft.Desktop.GXNet
                     baseValue = stats.rGetInfo(6);
                 }
 
+            // pass[cell]: the pass that filled the cell, 0 for data.
+            int[] pass = new int[rows * cols];
+            List<int> dummies = Enumerable.Range(0, rows * cols).Where(cell => pg.data[cell] == CPG.DUMMY).ToList();
             int lastPass = 0;
-            List<int[]> filled = new List<int[]>();
-            for (bool grown = true; grown; )
+            while (true)
             {
-                lastPass++;
-                List<Tuple<int, int, double>> next = new List<Tuple<int, int, double>>();
-                for (int r = 0; r < rows; r++)
-                    for (int c = 0; c < cols; c++)
-                    {
-                        if (pg[0, r, c] != CPG.DUMMY) continue;
-                        double sum = 0.0;
-                        int count = 0;
-                        for (int i = Math.Max(r - 1, 0); i <= Math.Min(r + 1, rows - 1); i++)
-                            for (int j = Math.Max(c - 1, 0); j <= Math.Min(c + 1, cols - 1); j++)
-                                if (pg[0, i, j] != CPG.DUMMY) { sum += pg[0, i, j]; count++; }
-                        if (count > 0) next.Add(Tuple.Create(r, c, sum / count));
-                    }
-                foreach (Tuple<int, int, double> cell in next)
+                List<KeyValuePair<int, double>> next = new List<KeyValuePair<int, double>>();
+                foreach (int cell in dummies)
                 {
-                    pg[0, cell.Item1, cell.Item2] = cell.Item3;
-                    pass[cell.Item1, cell.Item2] = lastPass;
-                    filled.Add(new[] { cell.Item1, cell.Item2 });
+                    int r = cell / cols, c = cell % cols, count = 0;
+                    double sum = 0.0;
+                    for (int i = Math.Max(r - 1, 0); i <= Math.Min(r + 1, rows - 1); i++)
+                        for (int j = Math.Max(c - 1, 0); j <= Math.Min(c + 1, cols - 1); j++)
+                            if (pg[0, i, j] != CPG.DUMMY) { sum += pg[0, i, j]; count++; }
+                    if (count > 0) next.Add(new KeyValuePair<int, double>(cell, sum / count));
                 }
-                grown = next.Count > 0;
+                if (next.Count == 0) break;
+                lastPass++;
+                foreach (KeyValuePair<int, double> cell in next)
+                {
+                    pg.data[cell.Key] = cell.Value;
+                    pass[cell.Key] = lastPass;
+                }
+                dummies.RemoveAll(cell => pass[cell] == lastPass);
             }
 
-            double distance = rollDist > 0 ? rollDist : lastPass - 1;
-            foreach (int[] cell in filled)
+            double distance = rollDist > 0 ? rollDist : lastPass;
+            for (int cell = 0; cell < pass.Length; cell++)
             {
-                double t = Math.Min(1.0, pass[cell[0], cell[1]] / distance);
+                if (pass[cell] == 0) continue;
+                double t = Math.Min(1.0, pass[cell] / distance);
                 double weight = rollOffMethod == 1 ? 1.0 - t : 0.5 * (1.0 + Math.Cos(Math.PI * t));
-                pg[0, cell[0], cell[1]] = baseValue + (pg[0, cell[0], cell[1]] - baseValue) * weight;
+                pg.data[cell] = baseValue + (pg.data[cell] - baseValue) * weight;
             }
         }
 

@@ -2352,8 +2352,8 @@ namespace GMS3DTaylor
 
         #region Main
         /// <summary>
-        /// PaperII topography density output: the gravity of the topography, saved on the
-        /// topography's grid. Returns 0 on success, 1 otherwise.
+        /// PaperII &lt;topography grid&gt; &lt;density grid&gt; &lt;output grid&gt;: the gravity of the
+        /// topography, saved on the topography's grid. Returns 0 on success, 1 otherwise.
         /// </summary>
         public static int Main(string[] args)
         {
