@@ -71,9 +71,13 @@ namespace GeoEngine.Core.GXNet
 
         public void CopySubset3D(CPG src, int dSlice, int dRow, int dCol, int sSlice, int sRow, int sCol, int nSlices, int nRows, int nCols)
         {
-            // Reads from a copy, so a block moved within one pager is not overwritten on the way.
-            CPG from = new CPG(1, 0, 0, type);
-            from.Copy(src);
+            // Within one pager it reads from a copy, so the block is not overwritten on the way.
+            CPG from = src;
+            if (src == this)
+            {
+                from = new CPG(1, 0, 0, type);
+                from.Copy(src);
+            }
             for (int s = 0; s < nSlices; s++)
                 for (int r = 0; r < nRows; r++)
                     for (int c = 0; c < nCols; c++)
