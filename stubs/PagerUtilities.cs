@@ -16,22 +16,27 @@ namespace Geosoft.Desktop.GXNet
     public static class CPGU
     {
         /// <summary>
-        /// Makes pgOut the expanded pgIn: nx by ny where given, else each side grown by percent;
-        /// shape 1 makes it square. Sides are even and never smaller than pgIn's; pgIn sits at the
-        /// centre (offset (new - old) / 2) and the border is dummy. A 3D pager keeps its slices.
+        /// Makes pgOut the expanded pgIn: nx by ny where given, else each side grown by percent
+        /// and rounded up to even; shape 1 makes it square. Sides are never smaller than pgIn's;
+        /// pgIn sits at the centre (offset (new - old) / 2) and the border is dummy. A 3D pager
+        /// keeps its slices.
         /// </summary>
         public static void Expand(CPG pgIn, CPG pgOut, double percent, int shape, int nx, int ny)
         {
             int rows = pgIn.iNRows(), cols = pgIn.iNCols();
-            int newCols = nx > 0 ? nx : (int)Math.Ceiling(cols * (1.0 + percent / 100.0));
-            int newRows = ny > 0 ? ny : (int)Math.Ceiling(rows * (1.0 + percent / 100.0));
+            int newCols = nx > 0 ? nx : Grow(cols, percent);
+            int newRows = ny > 0 ? ny : Grow(rows, percent);
             if (shape == 1) newCols = newRows = Math.Max(newCols, newRows);
             newCols = Math.Max(newCols, cols);
             newRows = Math.Max(newRows, rows);
-            newCols += newCols % 2;
-            newRows += newRows % 2;
             pgOut.SetSize(pgIn.iNSlices(), newRows, newCols);
             pgOut.CopySubset3D(pgIn, 0, (newRows - rows) / 2, (newCols - cols) / 2, 0, 0, 0, pgIn.iNSlices(), rows, cols);
+        }
+
+        private static int Grow(int side, double percent)
+        {
+            int grown = (int)Math.Ceiling(side * (1.0 + percent / 100.0));
+            return grown + grown % 2;
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
         {
             MessageBox.Show(
                      "Expansion Pct: " + dPercentExpansion.ToString() + Environment.NewLine +
-                     "Shape:         " + iShape.ToString() + " (0-sq,1-rect)" + Environment.NewLine +
+                     "Shape:         " + iShape.ToString() + " (0-rect,1-sq)" + Environment.NewLine +
                      "RollOffMethod: " + iRollOffMethod.ToString() + Environment.NewLine +
                      "RollBase:      " + dRollBase.ToString() + Environment.NewLine +
                      "RollDist:      " + iRollDist.ToString() + Environment.NewLine +
