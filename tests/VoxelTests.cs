@@ -100,7 +100,11 @@ namespace GMS3DTaylor.Tests
             using (VoxelExpandAndFill expandFill = new VoxelExpandAndFill("in.vox"))
             {
                 expandFill.Expand();
-                expandFill.FillConstantBackground(-7.5);
+                // A comma decimal culture must not change the formula's number.
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { expandFill.FillConstantBackground(-7.5); }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
                 expandFill.SaveVoxel("out.vox");
             }
             using (CVOX expanded = CVOX.Create("out.vox"))

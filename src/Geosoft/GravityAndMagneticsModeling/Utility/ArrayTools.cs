@@ -71,9 +71,9 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
             {
                 for (int idxY = 0; idxY < ArrayA.GetLength(1); idxY++)
                 {
-                    // The tolerance is inclusive, and any NaN gives a false comparison here, so
-                    // NaN elements pass this check.
+                    // The tolerance is inclusive; a NaN in only one of the arrays is a difference.
                     if (Math.Abs(ArrayA[idxX, idxY] - ArrayB[idxX,idxY]) > Tolerance) { return false; }
+                    if (double.IsNaN(ArrayA[idxX, idxY]) != double.IsNaN(ArrayB[idxX, idxY])) { return false; }
                 }
             }
 
@@ -196,15 +196,18 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
                 oIMG.SetIPJ(oGI.oIPJ);
                 oIMG.SetInfo(oGI.DX, oGI.DY, oGI.OriginX, oGI.OriginY, oGI.Rot);
 
+                // When iKX is -1 the file's lines are columns: iN1 lines of iN0 points.
+                int iLines = ( oGI.iKX == -1 ) ? iN1 : iN0;
+                int iPts = ( oGI.iKX == -1 ) ? iN0 : iN1;
+
                 // Write the data
-                oCVV = CVV.CreateExt(5, iN1);
-                // Writes one line of iN1 points each time, for iN0 lines.
-                for(int idxLine = 0; idxLine < iN0; ++idxLine)
+                oCVV = CVV.CreateExt(5, iPts);
+                // Writes one line of iPts points each time, for iLines lines.
+                for(int idxLine = 0; idxLine < iLines; ++idxLine)
                 {
-                    for(int idxPt=0; idxPt < iN1; ++idxPt)
+                    for(int idxPt=0; idxPt < iPts; ++idxPt)
                     {
-                        // When iKX is -1 the array is read transposed, which assumes it is square;
-                        // otherwise daa[idxPt, idxLine] runs past the bounds.
+                        // When iKX is -1 the array is read transposed, a column per line.
                         if( oGI.iKX == -1 ) { oCVV.SetReal(idxPt, daa[idxPt, idxLine]); }
                         else { oCVV.SetReal(idxPt, daa[idxLine,idxPt]); }
                     }

@@ -69,8 +69,8 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
         /// <param name="oIMG"></param>
         public void LoadFromIMG(ref CIMG oIMG)
         {
-            // A fresh CIPJ is made on every load; calling this on an already loaded object
-            // replaces oIPJ without disposing the old one.
+            // A fresh CIPJ is made on every load; an old one is disposed first.
+            if (this.oIPJ != null) { this.oIPJ.Dispose(); }
             this.oIPJ = CIPJ.Create();
             oIMG.GetIPJ(this.oIPJ);
 
@@ -105,9 +105,8 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
         public GSGridInfo CopyAndMoveOrigin(int Cols, int Rows)
         {
             GSGridInfo ogsiNew = new GSGridInfo();
-            // The projection object is shared, not copied; disposing either GSGridInfo disposes
-            // the other's oIPJ as well.
-            ogsiNew.oIPJ = this.oIPJ;
+            // The projection is copied into the new object's own oIPJ, so each can be disposed alone.
+            this.oIPJ.Copy(ogsiNew.oIPJ);
             ogsiNew.DX = this.DX;
             ogsiNew.DY = this.DY;
             ogsiNew.Rot = this.Rot;

@@ -312,7 +312,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
 
             // Each setting is only read when it exists, otherwise the current value stays; MXF and
             // EDGEWIDTH are never loaded.
-            if (CSYS.iExistInt(GroupName, "EXPANSION_PCT") == 1)
+            if (CSYS.iExistReal(GroupName, "EXPANSION_PCT") == 1)
             {
                 this.dPercentExpansion = CSYS.rGetReal(GroupName, "EXPANSION_PCT");
             }

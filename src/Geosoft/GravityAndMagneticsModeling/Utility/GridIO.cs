@@ -120,9 +120,9 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
             }
             catch (Exception e)
             {
-                // Errors are shown to the user and not thrown further, so the caller gets no
-                // signal that the write failed.
+                // Errors are shown to the user and thrown on, so the caller knows the write failed.
                 System.Windows.Forms.MessageBox.Show(e.ToString());
+                throw;
             }
 
             finally
@@ -145,9 +145,11 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
                 // The template stays open only during the write and is disposed afterwards.
                 WriteSquareArrayToGrid(strFileName, oArray, iModelSize, oImg);
             }
-            catch (Exception e)
+            // A failed write was shown already; only a failed template open is shown here.
+            catch (Exception e) when (oImg == null)
             {
                 System.Windows.Forms.MessageBox.Show(e.ToString());
+                throw;
             }
 
             finally

@@ -23,7 +23,15 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
     public static CST GetStatsForGrid(string gridName)
     {
         CST stats = CST.Create();
-        CIMU.GridST(gridName, stats);
+        try
+        {
+            CIMU.GridST(gridName, stats);
+        }
+        catch
+        {
+            stats.Dispose();
+            throw;
+        }
 
         return stats;
 
@@ -133,7 +141,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
     public static bool GridStatsMatch(string grid1, string grid2, int significantDigits)
     {
         CST stats1 = GridStats.GetStatsForGrid(grid1);
-        CST stats2 = GridStats.GetStatsForGrid(grid2);
+        CST stats2 = null;
 
         int sigDigits = significantDigits;
         int[] fieldIDs = { 3, 4, 6, 11, 16 };
@@ -142,6 +150,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
         // always disposed.
         try
         {
+            stats2 = GridStats.GetStatsForGrid(grid2);
             for (int i = 0; i < fieldIDs.Length; i++)
             {
                 // Each value is rounded with CMATH.rRound to sigDigits before exact equality, so

@@ -60,7 +60,10 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
       // -1.0e32 here marks a variable cell size, which the constructor rejects for X and Y; Z may
       // still vary.
       if (DX == -1.0e32 || DY == -1.0e32)
+      {
+        voxel.Dispose();
         throw new ApplicationException(_("unable to accommodate voxels with variable X or Y cell sizes"));
+      }
       // Empty spacing arrays that GetLocation fills; they keep the Z spacing for saving a
       // variable-Z voxel.
       VVx = CVV.CreateExt(5, 0);
@@ -118,8 +121,9 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
       using (CPGEXP exp = CPGEXP.Create())
       {
         exp.AddPager(expandedVoxelPager, _n("pg"));
-        // Only dummy cells get the background value; cells that hold data are left alone.
-        exp.DoFormula(string.Format(_n("pg = pg==DUMMY?{0}:pg;"), backgroundValue), 1024);
+        // Only dummy cells get the background value; cells that hold data are left alone. The
+        // value is written with a decimal point, whatever the culture.
+        exp.DoFormula(string.Format(System.Globalization.CultureInfo.InvariantCulture, _n("pg = pg==DUMMY?{0}:pg;"), backgroundValue), 1024);
       }
     }
 
@@ -167,6 +171,8 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
             xax.FillReal(VVx.rGetReal(0));
             yax.FillReal(VVy.rGetReal(0));
             using (CVOX expandedVoxel = CVOX.GeneratePGVV(voxelFilePath, expandedVoxelPager, 0, 0, 0, xax, yax, VVz, voxelProjection, voxelMetadata)) { }
+            xax.Dispose();
+            yax.Dispose();
           }
           else
           {
