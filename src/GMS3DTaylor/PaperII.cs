@@ -453,7 +453,7 @@ namespace GMS3DTaylor
             {
                 // The pager is padded and filled before the transform. Only its copy,
                 // daaTopoExpanded, outlives the finally block below.
-                oPGTopo = SurfaceExpFill.ExpandPager(oPGArrayToCPG(ref daaTopo));
+                using (CPG oPGSource = oPGArrayToCPG(ref daaTopo)) { oPGTopo = SurfaceExpFill.ExpandPager(oPGSource); }
                 iXWidthOfTopo = oPGTopo.iNRows() - daaTopo.GetLength(0);
                 iYWidthOfTopo = oPGTopo.iNCols() - daaTopo.GetLength(1);
 
@@ -516,12 +516,13 @@ namespace GMS3DTaylor
                         if (CSYS.iInteractive() == 1)
                         {
                             CSYS.SetInfoLine($"Exterior: n = {n}/{iNumIterations}, m = {m}/{2*n}");
-                            //00 .. 99% complete
-                            CSYS.ProgUpdateL(n*(n-1)+m, iNumIterations*iNumIterations+1);
+                            //00 .. 99% complete: the passes done of all N(N+1)
+                            CSYS.ProgUpdateL(n*(n-1)+m-1, iNumIterations*(iNumIterations+1));
                         }
 
                         // A fresh pager is made from daaLL on every pass because the transform and
-                        // the formula below work in place.
+                        // the formula below work in place; the last pass's pager is disposed first.
+                        if(oLL != null) { oLL.Dispose(); }
                         oLL = oPGArrayToCPG(ref daaLL);
 
                         // The transform works on a pager two columns wider than the data, as
@@ -1147,7 +1148,7 @@ namespace GMS3DTaylor
                 // A 1 × 1 target for Expand. Its row and column counts are read afterwards to find
                 // the padding.
                 oPGTopo = CPG.Create(1, 1, 5);
-                CPGU.Expand(oPGArrayToCPG(ref daaTopo), oPGTopo, dPercentExpansion, 0, 0, 0);
+                using (CPG oPGSource = oPGArrayToCPG(ref daaTopo)) { CPGU.Expand(oPGSource, oPGTopo, dPercentExpansion, 0, 0, 0); }
                 iXWidthOfTopo = oPGTopo.iNRows() - daaTopo.GetLength(0);
                 iYWidthOfTopo = oPGTopo.iNCols() - daaTopo.GetLength(1);
 
@@ -1216,6 +1217,7 @@ namespace GMS3DTaylor
                             CSYS.SetInfoLine($"Exterior: n = {n}/{iNumIterations}, m = {m}/{2*n}");
                         }
 
+                        if(oPGTempForFFT != null) { oPGTempForFFT.Dispose(); }
                         oPGTempForFFT = oPGArrayToCPG(ref daaLL);
                         oPGTempForFFT.ReAllocate(iLLL, iLL);
                         CFFT2.TransPG(oPGTempForFFT, 0);
