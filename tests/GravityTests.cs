@@ -8,11 +8,6 @@ namespace GMS3DTaylor.Tests
 {
     public class GravityTests
     {
-        private static double Slab(double density, double height)
-        {
-            return 2.0 * Math.PI * PhysCons.G * density * height;
-        }
-
         [Fact]
         public void FlatTopographyHasNoTerrainCorrectionAndTheSlabGravity()
         {
@@ -25,7 +20,7 @@ namespace GMS3DTaylor.Tests
             double[,] gravity = paper.daaCalculateGravity(ref topo, ref density);
 
             foreach (double value in correction) Assert.Equal(0.0, value, 9);
-            foreach (double value in gravity) Assert.Equal(Slab(2.67, 500.0), value, 9);
+            foreach (double value in gravity) Assert.Equal(TestData.Slab(2.67, 500.0), value, 9);
         }
 
         [Fact]
@@ -36,7 +31,7 @@ namespace GMS3DTaylor.Tests
             double[,] bouguer = new PaperII().daaCalculateSimpleBouguerGravity(ref topo, ref density);
             for (int r = 0; r < 3; r++)
                 for (int c = 0; c < 4; c++)
-                    Assert.Equal(Slab(density[r, c], topo[r, c]), bouguer[r, c], 12);
+                    Assert.Equal(TestData.Slab(density[r, c], topo[r, c]), bouguer[r, c], 12);
         }
 
         [Fact]
@@ -59,7 +54,7 @@ namespace GMS3DTaylor.Tests
             Assert.Equal(PhysCons.G * (exterior[8, 8] + annular[8, 8] + neighbours[8, 8]), correction[8, 8], 9);
 
             double[,] gravity = paper.daaCalculateGravity(ref topo, ref density);
-            Assert.Equal(Slab(2.67, topo[8, 8]) - correction[8, 8], gravity[8, 8], 9);
+            Assert.Equal(TestData.Slab(2.67, topo[8, 8]) - correction[8, 8], gravity[8, 8], 9);
         }
 
         [Fact]
@@ -73,7 +68,7 @@ namespace GMS3DTaylor.Tests
             double[,] gravity = paper.daaCalculateGravity_OldInterface(ref topo, ref density, new GridExpandAndFill());
 
             foreach (double value in gravity) Assert.False(double.IsNaN(value) || double.IsInfinity(value));
-            Assert.InRange(gravity[6, 6], 0.9 * Slab(2.67, topo[6, 6]), Slab(2.67, topo[6, 6]));
+            Assert.InRange(gravity[6, 6], 0.9 * TestData.Slab(2.67, topo[6, 6]), TestData.Slab(2.67, topo[6, 6]));
         }
 
         [Fact]

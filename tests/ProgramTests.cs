@@ -30,13 +30,13 @@ namespace GMS3DTaylor.Tests
             {
                 for (int c = 0; c < 16; c++)
                 {
-                    double slab = 2.0 * Math.PI * PhysCons.G * 2.67 * topo[r, c];
+                    double slab = TestData.Slab(2.67, topo[r, c]);
                     double correction = PhysCons.G * (exterior[r, c] + annular[r, c] + interior[r, c]);
                     Assert.Equal(slab - correction, gravity[r, c], 9);
                 }
             }
             // On the hilltop the terrain correction lowers the slab value by a small part.
-            double top = 2.0 * Math.PI * PhysCons.G * 2.67 * topo[8, 8];
+            double top = TestData.Slab(2.67, topo[8, 8]);
             Assert.InRange(gravity[8, 8], 0.9 * top, top);
         }
 

@@ -36,6 +36,14 @@ namespace GMS3DTaylor.Tests
             return Grid(n, n, (r, c) => 500.0 + 150.0 * Math.Exp(-((r - centre) * (r - centre) + (c - centre) * (c - centre)) / 10.0));
         }
 
+        /// <summary>
+        /// The simple Bouguer slab value 2·π·G·ρ·h.
+        /// </summary>
+        internal static double Slab(double density, double height)
+        {
+            return 2.0 * Math.PI * PhysCons.G * density * height;
+        }
+
         internal static string WriteGrid(string file, double[,] values, double cellSize)
         {
             using (GSGridInfo info = new GSGridInfo { iNX = values.GetLength(1), iNY = values.GetLength(0), DX = cellSize, DY = cellSize })

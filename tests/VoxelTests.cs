@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using GeoEngine.Core.GXNet;
 using Geosoft.Desktop.GXNet;
 using Geosoft.GravityAndMagneticsModeling.Utility;
@@ -101,10 +103,10 @@ namespace GMS3DTaylor.Tests
             {
                 expandFill.Expand();
                 // A comma decimal culture must not change the formula's number.
-                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 try { expandFill.FillConstantBackground(-7.5); }
-                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
                 expandFill.SaveVoxel("out.vox");
             }
             using (CVOX expanded = CVOX.Create("out.vox"))
