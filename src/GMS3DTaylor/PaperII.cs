@@ -182,7 +182,7 @@ namespace GMS3DTaylor
         public static double dEstimateTerrainSteepnessGeo(ref double[,] daaTopo, int iAnnularSize, double dA)
         {
             int i, iDimension = daaTopo.GetLength(0);
-            double dRunningSum = Double.MinValue;
+            double dRunningMax = Double.MinValue;
             double dTemp;
             for (i=0; i<iDimension - iAnnularSize; i++)
             {
@@ -191,14 +191,14 @@ namespace GMS3DTaylor
                     double dTop1 = Math.Pow(daaTopo[i, j] - daaTopo[i, j + iAnnularSize], 2.0);
                     double dTop2 = Math.Pow(daaTopo[i, j] - daaTopo[i + iAnnularSize, j], 2.0);
                     dTemp = dTop1 + dTop2;
-                    if (dTemp > dRunningSum)
+                    if (dTemp > dRunningMax)
                     {
-                        dRunningSum = dTemp;
+                        dRunningMax = dTemp;
                     }
                 }
             }
             //the largest gradient squared over cell size squared
-            double dGeoDepth = dRunningSum / (dA * dA);
+            double dGeoDepth = dRunningMax / (dA * dA);
             if (dGeoDepth == 0.0)
             {
                 dGeoDepth = 1.0e-30;
@@ -262,7 +262,7 @@ namespace GMS3DTaylor
         public static double dEstimateTerrainSteepness2(ref double[,] daaTopo, int iAnnularSize, double dA)
         {
             int i, iDimension = daaTopo.GetLength(0);
-            double dRunningSum = Double.MinValue;
+            double dRunningMax = Double.MinValue;
             double dTemp;
 
             //sets the gradient to one everywhere, this may change
@@ -271,15 +271,15 @@ namespace GMS3DTaylor
                 for (int j=0; j<iDimension; j++)
                 {
                     dTemp = 1;
-                    if (dTemp > dRunningSum)
+                    if (dTemp > dRunningMax)
                     {
-                        dRunningSum = dTemp;
+                        dRunningMax = dTemp;
                     }
                 }
             }
 
             //the largest gradient squared over cell size squared
-            double dGeoDepth = dRunningSum / (dA * dA);
+            double dGeoDepth = dRunningMax / (dA * dA);
             if (dGeoDepth == 0.0)
             {
                 dGeoDepth = 1.0e-30;
@@ -717,26 +717,26 @@ namespace GMS3DTaylor
         /// </summary>
         public static void FftShift(ref double[,] daaK)
         {
-            int iEvenWidth = daaK.GetLength(0) / 2;
+            int iHalfRows = daaK.GetLength(0) / 2;
             int iDimension = daaK.GetLength(1);
             int iHalfColumns = iDimension / 2;
             int i, j, jj;
 
             double temp;
-            for (i=0; i<iEvenWidth; i++)
+            for (i=0; i<iHalfRows; i++)
             {
                 for (j=0; j<iHalfColumns; j++)
                 {
                     temp = daaK[i, j];
-                    daaK[i, j] = daaK[i + iEvenWidth, j + iHalfColumns];
-                    daaK[i + iEvenWidth, j + iHalfColumns] = temp;
+                    daaK[i, j] = daaK[i + iHalfRows, j + iHalfColumns];
+                    daaK[i + iHalfRows, j + iHalfColumns] = temp;
                 }
 
                 for (jj=iHalfColumns; jj<iDimension; jj++)
                 {
                     temp = daaK[i, jj];
-                    daaK[i, jj] = daaK[i + iEvenWidth, jj - iHalfColumns];
-                    daaK[i + iEvenWidth, jj - iHalfColumns] = temp;
+                    daaK[i, jj] = daaK[i + iHalfRows, jj - iHalfColumns];
+                    daaK[i + iHalfRows, jj - iHalfColumns] = temp;
                 }
             }
         }
@@ -798,13 +798,13 @@ namespace GMS3DTaylor
         /// </summary>
         public double BenderOrszag(int n)
         {
-            double iAnnularSize = (double)(this.iAnnularSize);
-            double sigma = Math.Sqrt(iAnnularSize);
-            double temp = iAnnularSize + 1.0;
+            double sigmaSq = this.iAnnularSize;
+            double sigma = Math.Sqrt(sigmaSq);
+            double temp = sigmaSq + 1.0;
             double temp2 = ( n % 2 == 0)?1.0 : -1.0;
-            double temp3 = temp2 / (Math.Pow(temp, 0.25) * Math.Sqrt((double)n * Math.PI));
-            double temp4 = Math.Pow(sigma/(1.0 + Math.Sqrt(temp)), (double)(2*n));
-            Trace.WriteLine($"BenderOrsZag: SigmaSq = {iAnnularSize}, CellSize = {this.dCellSize}");
+            double temp3 = temp2 / (Math.Pow(temp, 0.25) * Math.Sqrt(n * Math.PI));
+            double temp4 = Math.Pow(sigma/(1.0 + Math.Sqrt(temp)), 2*n);
+            Trace.WriteLine($"BenderOrsZag: SigmaSq = {sigmaSq}, CellSize = {this.dCellSize}");
             return (2.0 * temp3 * temp4);
         }
 
@@ -1294,7 +1294,7 @@ namespace GMS3DTaylor
         public static double dEstimateTerrainSteepness(ref double[,] daaTopo, int iAnnularSize, double dA)
         {
             int i, iDimension = daaTopo.GetLength(0);
-            double dRunningSum = Double.MinValue;
+            double dRunningMax = Double.MinValue;
             double dTemp1, dTemp2, dTemp3;
 
             for (i = iAnnularSize; i < iDimension; i++)
@@ -1304,15 +1304,15 @@ namespace GMS3DTaylor
                     dTemp1 = Math.Pow((daaTopo[i, j] - daaTopo[i, j - iAnnularSize]), 2.0);
                     dTemp2 = Math.Pow((daaTopo[i, j] - daaTopo[i - iAnnularSize, j]), 2.0);
                     dTemp3 = dTemp1 + dTemp2;
-                    if (dTemp3 > dRunningSum)
+                    if (dTemp3 > dRunningMax)
                     {
-                        dRunningSum = dTemp3;
+                        dRunningMax = dTemp3;
                     }
                 }
             }
 
             //the largest gradient squared over cell size squared
-            double dGeoDepth = dRunningSum / (dA * dA);
+            double dGeoDepth = dRunningMax / (dA * dA);
 
             // A flat grid gives 0; substituting 1e-30 keeps the later divisions by σ² finite.
             if (dGeoDepth == 0.0)
@@ -1334,7 +1334,7 @@ namespace GMS3DTaylor
             // daPsi and daWeight, since the k loop indexes them up to iMaxIterations − 1.
             int iMaxIterations = daaGtilde.GetLength(1) - 1; //1 is not a magic number.  It MUST be 1.
 
-            int iN = 0; //this is the number of PaperII the user would like to compute
+            int iN = 0; //this is the number of iterations the user would like to compute
             //psi values and weights
             double[] daPsi = {0.0765, 0.2278, 0.3737, 0.5109,
                               0.6361, 0.7463, 0.8391, 0.9122, 0.964, 0.9931};
@@ -1417,7 +1417,7 @@ namespace GMS3DTaylor
         /// </summary>
         private static double[] daCalculateCN(int iNumIter, double dSigmaSquared, double[] daTN)
         {
-            double[] daaT = new double[iNumIter];
+            double[] daTheta = new double[iNumIter];
             double[] daX = new double[iNumIter];
             double[,] daaW = new double[iNumIter, iNumIter];
             double[,] daaA = new double[iNumIter, iNumIter];
@@ -1425,10 +1425,10 @@ namespace GMS3DTaylor
             double[] daC = new double[iNumIter];
             double[] daCN = new double[iNumIter];
             
-            for(int i = 0; i < daaT.Length; i++)
+            for(int i = 0; i < daTheta.Length; i++)
             {
                 double dC = Math.PI * (0.5 + i) / iNumIter;
-                daaT[i] = dC;
+                daTheta[i] = dC;
                 // The node θ = π(i + 0.5)/N is mapped by x = (1 + cos θ)·σ²/2. For N = 2, θ = π/4
                 // and 3π/4 give x ≈ 0.854σ² and 0.146σ².
                 daX[i] = (1.0 + Math.Cos(dC)) * dSigmaSquared / 2.0;
@@ -1436,9 +1436,9 @@ namespace GMS3DTaylor
             
             for (int j = 0; j < daaA.GetLength(1); j++)
             {
-                for (int k = 0; k < daaT.Length; k++)
+                for (int k = 0; k < daTheta.Length; k++)
                 {
-                    daaW[k, j] = Math.Cos(j * daaT[k]);
+                    daaW[k, j] = Math.Cos(j * daTheta[k]);
                 }
                 for (int i = 0; i < daX.Length; i++)
                 {
@@ -1903,15 +1903,15 @@ namespace GMS3DTaylor
                     }
                 }
             }
-            double iTemp = Math.Pow((dDx * iColS), 2.0) + Math.Pow((dDx * iRowS), 2.0);
-            double iSqrtTemp = Math.Sqrt(iTemp);
+            double dDistanceSquared = Math.Pow((dDx * iColS), 2.0) + Math.Pow((dDx * iRowS), 2.0);
+            double dDistance = Math.Sqrt(dDistanceSquared);
             
             for (int l = 0; l < iDimension; l++)
             {
                 for (int m = 0; m < iDimension; m++)
                 {
                     // Density is taken at the observation cell, not at the shifted one.
-                    daaY[l, m] = daaDensity[l, m] * (1.0 - iSqrtTemp / Math.Sqrt(Math.Pow((daaY[l, m] - daaTopo[l, m]), 2.0) + iTemp)) * dDx;
+                    daaY[l, m] = daaDensity[l, m] * (1.0 - dDistance / Math.Sqrt(Math.Pow((daaY[l, m] - daaTopo[l, m]), 2.0) + dDistanceSquared)) * dDx;
                 }
             }
             return daaY;
@@ -2082,7 +2082,7 @@ namespace GMS3DTaylor
         {
             int iNR = oPG.iNRows();
             int iNC = oPG.iNCols();
-            double[,] daRetVal = new double[iNR, iNC];
+            double[,] daaRetVal = new double[iNR, iNC];
 
             using(CVV oVV = CVV.CreateExt(5, iNC))
             {
@@ -2092,11 +2092,11 @@ namespace GMS3DTaylor
 
                     for(int j=0; j<iNC; j++)
                     {
-                        daRetVal[i, j] = oVV.rGetReal(j);
+                        daaRetVal[i, j] = oVV.rGetReal(j);
                     }
                 }
             }
-            return daRetVal;
+            return daaRetVal;
         }
 
         /// <summary>
