@@ -244,8 +244,7 @@ namespace GMS3DTaylor
                 }
             }
             
-            double dGeoDepth = dMaxSlope / dA;
-            double dScaledSlope = dGeoDepth;
+            double dScaledSlope = dMaxSlope / dA;
             
             if (dScaledSlope == 0.0)
             {
@@ -297,10 +296,7 @@ namespace GMS3DTaylor
         public double[,] daaCalculateGravity_OldInterface(ref double[,] daaTopo, ref double[,] daaDensity, GridExpandAndFill gsEF)
         {
             this.SetDomainParameters();
-            double dA = this.dA;
-            double dDx = this.dCellSize;
-            
-            return daaCalculateGravity(ref daaTopo, ref daaDensity, iAnnularSize, dA, dDx, dAccuracy,
+            return daaCalculateGravity(ref daaTopo, ref daaDensity, iAnnularSize, this.dA, this.dCellSize, dAccuracy,
                     gsEF.dPercentExpansion, gsEF.iRollOffMethod, gsEF.dRollBase, gsEF.iRollDist,
                     gsEF.iMxf, gsEF.iMxp, gsEF.dAmpLmt, gsEF.dEdgeLmt, gsEF.iEdgeWidth,
                     gsEF.iNPass, gsEF.strRefFil);
@@ -682,12 +678,10 @@ namespace GMS3DTaylor
         /// </summary>
         public static double[,] GenerateWaveNumberMagnitudes(double dA, int ikxSize, int ikySize, double dDx)
         {
-            double dDk = 1.0 / (dDx * ikySize);
-
             double[,] daaK = new double[ikySize, ikySize];
             double[] dakSq = new double[ikySize];
-            double dOneHalfNx = (double) (ikySize / 2 + 1);
-            double dNxDx = (double)ikySize * dDx;
+            double dOneHalfNx = ikySize / 2 + 1;
+            double dNxDx = ikySize * dDx;
             double dScale = 2.0 * Math.PI * dA;
             int i, j;
 
@@ -820,8 +814,7 @@ namespace GMS3DTaylor
 
             int iRows = daaTopo.GetLength(0);
             int iCols = daaTopo.GetLength(1);
-            double[,] TnTop = null;
-            TnTop = new double[iRows, iCols];
+            double[,] TnTop = new double[iRows, iCols];
 
             try
             {
@@ -876,8 +869,7 @@ namespace GMS3DTaylor
         public static List<MassElement> AjacentCellMassElements(ref double[,] z, ref double[,] rho,
                                                                      int idx0, int idx1)
         {
-            List<MassElement> massElements = null;
-            massElements = new List<MassElement>();
+            List<MassElement> massElements = new List<MassElement>();
 
             if(idx0 > 0)
             {
@@ -1360,12 +1352,12 @@ namespace GMS3DTaylor
                 for(int k = 0; k<iMaxIterations; k++)
                 {
                     double dXK = daX[k];
-                    dTempSum += daPsi[k] * daWeight[k] * Math.Pow(dXK, 2.0 * (double)iN + 2.0) /
+                    dTempSum += daPsi[k] * daWeight[k] * Math.Pow(dXK, 2.0 * iN + 2.0) /
                                     (Math.Pow((1.0 - dXK * dXK), 2.0) *
                                      Math.Sqrt(dSigmaSquared * Math.Pow((1.0 - dXK * dXK), 2.0) - 4.0 * (dXK * dXK)));
                 }
                 // (−1)^n alternates the sign of successive Tn.
-                double dTN = Math.Pow(-1.0, (double)iN) * (64 * dTemp / (Math.PI * dSigmaSquared)) * dTempSum;
+                double dTN = Math.Pow(-1.0, iN) * (64 * dTemp / (Math.PI * dSigmaSquared)) * dTempSum;
                 daTrigArray[iN] = dTN;
                 
                 if (iN > 1)
@@ -1421,8 +1413,6 @@ namespace GMS3DTaylor
             double[] daX = new double[iNumIter];
             double[,] daaW = new double[iNumIter, iNumIter];
             double[,] daaA = new double[iNumIter, iNumIter];
-            double[] daV = new double[iNumIter];
-            double[] daC = new double[iNumIter];
             double[] daCN = new double[iNumIter];
             
             for(int i = 0; i < daTheta.Length; i++)
@@ -1445,10 +1435,10 @@ namespace GMS3DTaylor
                     daaA[i, j] = Math.Pow(daX[i], j);
                 }
             }
-            daV = MathFunctions.daMultipyMatrixVector(ref daaW, ref daTN);
+            double[] daV = MathFunctions.daMultipyMatrixVector(ref daaW, ref daTN);
             // A null solution becomes an exception here, so callers never receive a null
             // coefficient array.
-            daC = MathFunctions.bSolveLinearSystem(ref daaA, ref daV);
+            double[] daC = MathFunctions.bSolveLinearSystem(ref daaA, ref daV);
             if (daC == null)
             {
                 throw new ApplicationException("Matrix daaA was singular for some reason");
@@ -1477,12 +1467,10 @@ namespace GMS3DTaylor
         /// </summary>
         public static CPG Old_oPGcalculate2DFFTofLSubN(int iN, double dA, int ikxSize, int ikySize, double dDx)
         {
-             double dDk = 1.0 / (dDx * ikySize);
-
              double[,] daaK = new double[ikySize, ikySize];
              double[] dakSq = new double[ikySize];
-             double dOneHalfNx = (double) (ikySize / 2 + 1);
-             double dNxDx = (double)ikySize * dDx;
+             double dOneHalfNx = ikySize / 2 + 1;
+             double dNxDx = ikySize * dDx;
              double dScale = 2.0 * Math.PI * dA;
              int i, j;
              int iHalfkyWidth;
@@ -1490,7 +1478,7 @@ namespace GMS3DTaylor
                  
              for (i = 0; i < ikySize; i++)
              {
-                 dakSq[i] = Math.Pow(((double)(i + 1) - dOneHalfNx) / dNxDx, 2.0);
+                 dakSq[i] = Math.Pow(((i + 1) - dOneHalfNx) / dNxDx, 2.0);
              }
              for (i = 0; i < ikySize; i++)
              {
