@@ -82,7 +82,6 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
 
             // GetInfo fills the values in the order dx, dy, x origin, y origin, rotation.
             oIMG.GetInfo(ref dx, ref dy, ref x_origin, ref y_origin, ref rot);
-            oIMG.iQueryKX();
 
             this.OriginX = x_origin;
             this.OriginY = y_origin;
@@ -134,7 +133,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
             }
             else
             {
-                ogsiNew.OriginX = this.OriginX - ((Cols - this.iNX) / 2) * this.DX; ;
+                ogsiNew.OriginX = this.OriginX - ((Cols - this.iNX) / 2) * this.DX;
                 ogsiNew.OriginY = this.OriginY - ((Rows - this.iNY) / 2) * this.DY;
             }
             return ogsiNew;

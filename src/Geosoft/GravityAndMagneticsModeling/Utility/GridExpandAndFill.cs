@@ -231,9 +231,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
         {
             RecordOriginalDimensions(originalPG);
 
-            CPG expandedPG = null;
-
-            expandedPG = CPG.Create(1, 1, originalPG.iEType());
+            CPG expandedPG = CPG.Create(1, 1, originalPG.iEType());
             // Passes both the percent and the explicit dimensions to CPGU.Expand.
             CPGU.Expand(originalPG, expandedPG, dPercentExpansion, iShape, dimX, dimY);
    

@@ -99,15 +99,13 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
     /// </summary>
     public static string StringStats(GeoEngine.Core.GXNet.CST stats)
     {
-        System.String s = "min:      " + GridStats.PrettyPrint(stats.rGetInfo(3)) + "\r\n" +
+        return "min:      " + GridStats.PrettyPrint(stats.rGetInfo(3)) + "\r\n" +
         "max:      " + GridStats.PrettyPrint(stats.rGetInfo(4)) + "\r\n" +
         // It seems that (5) (6) and (7) are mean mode and median, but something might not compute the mode or median.  
         // They would have caused the software to crash earlier, but they can return large numbers that aren't dummies. 
         "mean:     " + GridStats.PrettyPrint(stats.rGetInfo(6)) + "\r\n" +
         "stddev:   " + GridStats.PrettyPrint(stats.rGetInfo(11)) + "\r\n" +
         "sum:      " + GridStats.PrettyPrint(stats.rGetInfo(16)) + "\r\n" ;
-
-        return s; 
     }
 
     public static string PrettyPrint(double value)
@@ -143,7 +141,6 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
         CST stats1 = GridStats.GetStatsForGrid(grid1);
         CST stats2 = null;
 
-        int sigDigits = significantDigits;
         int[] fieldIDs = { 3, 4, 6, 11, 16 };
 
         // The early return inside the loop still passes through finally, so both CST objects are
@@ -153,10 +150,10 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
             stats2 = GridStats.GetStatsForGrid(grid2);
             for (int i = 0; i < fieldIDs.Length; i++)
             {
-                // Each value is rounded with CMATH.rRound to sigDigits before exact equality, so
-                // tiny float noise below that precision is ignored.
-                double field1number = CMATH.rRound(stats1.rGetInfo(fieldIDs[i]), sigDigits);
-                double field2number = CMATH.rRound(stats2.rGetInfo(fieldIDs[i]), sigDigits);
+                // Each value is rounded with CMATH.rRound to significantDigits before exact
+                // equality, so tiny float noise below that precision is ignored.
+                double field1number = CMATH.rRound(stats1.rGetInfo(fieldIDs[i]), significantDigits);
+                double field2number = CMATH.rRound(stats2.rGetInfo(fieldIDs[i]), significantDigits);
                 if (field1number != field2number)
                 {
                     return false;

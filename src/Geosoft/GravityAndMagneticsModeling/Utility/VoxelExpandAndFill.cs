@@ -162,7 +162,7 @@ namespace Geosoft.GravityAndMagneticsModeling.Utility
           // Must run before the voxel is generated, since it writes the shifted origin into
           // voxelProjection.
           ComputeExpandedOrigin();
-          if (DX == -1.0e32 || DX == -1.0e32 || DZ == -1.0e32)
+          if (DX == -1.0e32 || DY == -1.0e32 || DZ == -1.0e32)
           {
             // we use variable X, Y and Z
             CVV xax = CVV.CreateExt(5, expandedVoxelPager.iNCols());
